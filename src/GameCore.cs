@@ -5,6 +5,9 @@ using MelonLoader;
 using UnityEngine;
 using ZenroLix;
 
+[assembly: MelonInfo(typeof(GameRoom.GameCore), "Game Room", "1.0.0", "Game Room")]
+[assembly: MelonGame("TVGS", "Schedule I")]
+
 namespace GameRoom
 {
     // Adds an arcade cabinet, chess and poker tables, a dartboard and a mini golf green to the shops.
@@ -103,6 +106,7 @@ namespace GameRoom
                 // This is true while any game screen or round is active.
                 Kit.Busy = () => Arcade.IsOpen || TableGames.IsOpen || MiniGolf.Playing || Darts.Active;
                 Kit.DevGiveKey = KeyCode.J;
+                Kit.PickedUp = p => { TableGames.OnPickedUp(p); MiniGolf.OnPickedUp(p); Darts.OnPickedUp(p); };
                 Host.Ok = true;
                 LoggerInstance.Msg("Game Room loaded. The arcade cabinet, chess and poker tables, dartboard and mini golf green are at Dan's Hardware and Handy Hank's Hardware.");
             }

@@ -15,6 +15,7 @@ internal static class MiniGolf
 {
     public static GameObject Model()
     {
+        GolfSound.Prewarm();
         var root = new GameObject("GR_MiniGolf");
         root.transform.SetParent(Models.Root, false);
         var t = root.transform;
