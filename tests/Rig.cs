@@ -22,6 +22,7 @@ namespace GameRoom.Tests
 		public static readonly string Dir = Path.Combine(Path.GetTempPath(), "gameroom-tests-" + Environment.ProcessId);
 		private static World _world;
 		private static int _saves;
+		public static string SaveName => "s" + _saves;
 
 		public static World World
 		{
