@@ -132,7 +132,8 @@ namespace GameRoom.Example
 					Frame();
 					return "standing at " + Player.transform.position;
 				case "look": Look(F(0), a.Length > 1 ? F(1) : 0f); Frame(); return "";
-				case "press": Key(arg, true); Frame(); Key(arg, false); return "";
+				// A tap is down for one frame and up for the next, so taps in a row each count.
+				case "press": Key(arg, true); Frame(); Key(arg, false); Frame(); return "";
 				case "down": Key(arg, true); Frame(); return "";
 				case "up": Key(arg, false); Frame(); return "";
 				case "click":
@@ -140,6 +141,7 @@ namespace GameRoom.Example
 					Input.SetKey(KeyCode.Mouse0, true);
 					Frame(true);
 					Input.SetKey(KeyCode.Mouse0, false);
+					Frame();
 					return "";
 				case "point": _mouse = new Vector2(F(0), F(1)); Frame(); return "";
 				case "move": Mouse.current.SetDelta(new Vector2(F(0), F(1))); Frame(); return "";

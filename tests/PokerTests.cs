@@ -21,7 +21,11 @@ public class PokerTests
         return g;
     }
 
-    private static void CheckDownToRiver(PokerGame g) { while (g.Street < 3) g.CheckCall(g.ToAct); }
+    private static void CheckDownToRiver(PokerGame g)
+    {
+        for (int n = 0; g.Street < 3; n++) { Assert.True(n < 12, "betting never closes"); g.CheckCall(g.ToAct); }
+        Assert.Equal(5, g.Board.Count);
+    }
 
     private static void Deal(PokerGame g, string board, params string[] holes)
     {
