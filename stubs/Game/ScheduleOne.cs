@@ -103,7 +103,6 @@ namespace Il2CppScheduleOne.ItemFramework
 		public string Name;
 		public string Description;
 		public Sprite Icon;
-		public int StackLimit = 10;
 	}
 
 	public sealed class ItemInstance

@@ -13,20 +13,17 @@ namespace MelonLoader
 	{
 		public Type SystemType { get; }
 		public string Name { get; }
-		public string Version { get; }
-		public string Author { get; }
 		public MelonInfoAttribute(Type type, string name, string version, string author, string downloadLink = null)
 		{
-			SystemType = type; Name = name; Version = version; Author = author;
+			SystemType = type; Name = name;
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
 	public sealed class MelonGameAttribute : Attribute
 	{
-		public string Developer { get; }
 		public string Name { get; }
-		public MelonGameAttribute(string developer = null, string name = null) { Developer = developer; Name = name; }
+		public MelonGameAttribute(string developer = null, string name = null) { Name = name; }
 	}
 
 	public static class MelonLogger
@@ -90,22 +87,17 @@ namespace MelonLoader
 
 	public sealed class MelonPreferences_Entry<T>
 	{
-		public string Identifier { get; internal set; }
-		public string DisplayName { get; internal set; }
-		public string Description { get; internal set; }
-		public T DefaultValue { get; internal set; }
 		public T Value { get; set; }
 	}
 
 	public sealed class MelonPreferences_Category
 	{
 		public string Identifier { get; internal set; }
-		public string DisplayName { get; internal set; }
 
 		/// <summary>The entry takes the file's value where the file has one, else the default.</summary>
 		public MelonPreferences_Entry<T> CreateEntry<T>(string identifier, T default_value, string display_name = null, string description = null, bool is_hidden = false, bool dont_save_default = false)
 		{
-			var e = new MelonPreferences_Entry<T> { Identifier = identifier, DisplayName = display_name, Description = description, DefaultValue = default_value, Value = default_value };
+			var e = new MelonPreferences_Entry<T> { Value = default_value };
 			if (MelonPreferences.FileValue(Identifier, identifier) is string raw)
 			{
 				try { e.Value = (T)Convert.ChangeType(raw.Trim('"'), typeof(T), CultureInfo.InvariantCulture); }
@@ -123,7 +115,7 @@ namespace MelonLoader
 		public static MelonPreferences_Category CreateCategory(string identifier, string display_name = null)
 		{
 			if (!Categories.TryGetValue(identifier, out var c))
-				Categories[identifier] = c = new MelonPreferences_Category { Identifier = identifier, DisplayName = display_name ?? identifier };
+				Categories[identifier] = c = new MelonPreferences_Category { Identifier = identifier };
 			return c;
 		}
 

@@ -28,7 +28,6 @@ namespace UnityEngine
 		public FontStyle fontStyle { get; set; }
 		public TextAnchor alignment { get; set; }
 		public bool wordWrap { get; set; }
-		public bool richText { get; set; }
 	}
 
 	public static class GUI
@@ -45,7 +44,6 @@ namespace UnityEngine
 		}
 
 		public static Color color { get; set; } = Color.white;
-		public static int depth { get; set; }
 
 		/// <summary>What has been drawn since the host's last Clear, in order.</summary>
 		public static readonly List<Mark> Drawn = new List<Mark>();

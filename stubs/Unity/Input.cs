@@ -47,7 +47,6 @@ namespace UnityEngine
 
 		public static bool GetKey(KeyCode k) => Held.Contains(k);
 		public static bool GetKeyDown(KeyCode k) => Held.Contains(k) && !Before.Contains(k);
-		public static bool GetKeyUp(KeyCode k) => !Held.Contains(k) && Before.Contains(k);
 		public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
 		public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
 
@@ -74,7 +73,6 @@ namespace UnityEngine.InputSystem
 		private readonly int _button;
 		internal ButtonControl(int button) { _button = button; }
 		public bool isPressed => Input.GetMouseButton(_button);
-		public bool wasPressedThisFrame => Input.GetMouseButtonDown(_button);
 	}
 
 	public sealed class Mouse
@@ -82,7 +80,6 @@ namespace UnityEngine.InputSystem
 		public static Mouse current { get; set; } = new Mouse();
 		public Vector2Control delta { get; } = new Vector2Control();
 		public ButtonControl leftButton { get; } = new ButtonControl(0);
-		public ButtonControl rightButton { get; } = new ButtonControl(1);
 
 		/// <summary>Host side: how far the mouse moved this frame.</summary>
 		public void SetDelta(Vector2 d) => delta.Value = d;

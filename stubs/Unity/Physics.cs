@@ -23,12 +23,6 @@ namespace UnityEngine
 		public Mesh sharedMesh { get; set; }
 	}
 
-	public struct Ray
-	{
-		public Vector3 origin, direction;
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-	}
-
 	public struct RaycastHit
 	{
 		public Vector3 point { get; set; }
@@ -40,9 +34,6 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = ~0, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-			Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask, q);
-
 		/// <summary>The nearest box collider of an active object along the ray; layer 2 (Ignore Raycast) and masked layers are skipped.</summary>
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = ~0, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
 		{

@@ -81,8 +81,7 @@ namespace UnityEngine
 	public sealed class Sprite : Object
 	{
 		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
 	}
 
 	public sealed class Shader : Object
@@ -114,7 +113,6 @@ namespace UnityEngine
 		public void SetColor(string name, Color c) => _props[name] = c;
 		public void SetFloat(string name, float f) => _props[name] = f;
 		public void SetTexture(string name, Texture t) => _props[name] = t;
-		public Texture GetTexture(string name) => _props.TryGetValue(name, out var t) ? t as Texture : null;
 		public void EnableKeyword(string k) => _keywords.Add(k);
 	}
 
@@ -130,7 +128,6 @@ namespace UnityEngine
 		private static readonly Dictionary<PrimitiveType, Mesh> Prims = new Dictionary<PrimitiveType, Mesh>();
 		internal static Mesh Primitive(PrimitiveType t) => Prims.TryGetValue(t, out var m) ? m : Prims[t] = new Mesh { name = t.ToString() };
 
-		public void SetTriangles(int[] tris, int submesh) => triangles = tris;
 		public void RecalculateBounds() { }
 
 		public void RecalculateNormals()
