@@ -27,7 +27,7 @@ internal static class Darts
     private static int _round, _thrown, _score, _roundScore;
     private static string _last = "";
     private static int _flashColor;
-    private static bool _over;
+    private static bool _over, _newBest;
     private static readonly CamRig Cam = new();
 
     private static readonly List<GameObject> Stuck = [];
@@ -277,11 +277,11 @@ internal static class Darts
 
             if (f.Points > 0)
             {
-                _flashUntil = Time.unscaledTime + (f.Points >= 50 ? 1.2f : 0.45f);
+                _flashUntil = Time.unscaledTime + (f.Points == 50 ? 1.2f : 0.45f);
                 // Colour 0 is for bulls, 3 for trebles, 4 for doubles and 2 for other hits.
-                _flashColor = f.Points >= 50 ? 0 : f.Shout.StartsWith("Treble") ? 3 : f.Shout.StartsWith("Double") ? 4 : 2;
+                _flashColor = f.Points == 50 ? 0 : f.Shout.StartsWith("Treble") ? 3 : f.Shout.StartsWith("Double") ? 4 : 2;
                 // 40 or more means a double or treble of at least 14 (42), or double 20.
-                ArcadeSound.Play(f.Points >= 50 ? "clear" : f.Points >= 40 ? "bonus" : "hit");
+                ArcadeSound.Play(f.Points == 50 ? "clear" : f.Points >= 40 ? "bonus" : "hit");
             }
             else ArcadeSound.Play("drop");
 
@@ -292,7 +292,8 @@ internal static class Darts
             {
                 _over = true;
                 _overAt = Time.unscaledTime;
-                if (_score > Best)
+                _newBest = _score > Best;
+                if (_newBest)
                 {
                     Best = _score;
                     ArcadeSound.Play("start");
@@ -429,7 +430,7 @@ internal static class Darts
 
         if (_over)
             ZenroLix.Ui.Text(new(0f, h * 0.60f, w, 90f),
-                $"Game over: {_score} points{(_score >= Best && _score > 0 ? "   NEW BEST!" : "")}\nClick to play again, E or Esc to leave",
+                $"Game over: {_score} points{(_newBest ? "   NEW BEST!" : "")}\nClick to play again, E or Esc to leave",
                 30, new(1f, 0.85f, 0.4f), TextAnchor.MiddleCenter, true, true);
     }
 

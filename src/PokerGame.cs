@@ -285,13 +285,14 @@ namespace GameRoom
                     if (remaining[i] > 0) lowest = Math.Min(lowest, remaining[i]);
                 if (lowest == int.MaxValue) break;
 
-                int pot = 0;
+                int pot = 0, payers = 0;
                 var contributors = new List<int>();
                 for (int i = 0; i < Seats.Length; i++)
                 {
                     if (remaining[i] <= 0) continue;
                     int take = Math.Min(remaining[i], lowest);
                     pot += take;
+                    payers++;
                     remaining[i] -= take;
                     if (!Seats[i].Folded) contributors.Add(i);
                 }
@@ -303,7 +304,7 @@ namespace GameRoom
                 var winners = contributors.FindAll(i => scores[i] == best);
                 int share = pot / winners.Count;
                 int remainder = pot - share * winners.Count; // odd chip(s)
-                foreach (int i in winners) { Seats[i].Chips += share; eligibleWon.Add(i); }
+                foreach (int i in winners) { Seats[i].Chips += share; if (payers > 1) eligibleWon.Add(i); }
                 // Contributors are gathered in seat order, so the odd chip goes to the
                 // lowest-numbered tied winner.
                 Seats[winners[0]].Chips += remainder;
@@ -311,8 +312,8 @@ namespace GameRoom
             foreach (var s in Seats) s.Total = 0;
 
             Winners.Clear();
-            // Any seat that won at least one layer is listed, so a side-pot winner appears beside
-            // the main-pot winner.
+            // Any seat that won at least one layer someone else paid into is listed, so a side-pot
+            // winner appears beside the main-pot winner and a refunded uncalled bet does not.
             Winners.AddRange(eligibleWon);
             var names = new List<string>();
             foreach (int i in Winners) names.Add(Seats[i].Name);

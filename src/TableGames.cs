@@ -338,7 +338,7 @@ namespace GameRoom
         {
             // An unfinished game is kept when you sit back down. A finished game, a missing one,
             // or a fresh request replaces it and clears the last-move highlight.
-            if (fresh || _result != null || _chess == null) { _chess = new ChessGame(); _result = null; _lastFrom = _lastTo = -1; }
+            if (fresh || _result != null || _chess == null) { _chess = new ChessGame(); _result = null; _think = null; _lastFrom = _lastTo = -1; }
             _sel = -1;
             _legal = _chess.Legal();
             _jimSays = _jimLevel == 1 ? "Jim: \"Go easy on me.\"" : $"Jim: \"Level {_jimLevel}. I've been practicing.\"";
@@ -759,7 +759,7 @@ namespace GameRoom
                 }
                 // Only the player can bust out. That drops back to stake selection without a
                 // cash-out, because there are no chips left.
-                if (_poker.Seats[0].Chips <= 0) { _pokerMode = PokerMode.Busted; return; }
+                if (_poker.Seats[0].Chips <= 0) { _pokerMode = PokerMode.Busted; _pokerMsg = ""; return; }
                 _poker.StartHand();
                 _nextAi = Time.unscaledTime + 1f;
                 return;
@@ -943,6 +943,7 @@ namespace GameRoom
             // The board is not saved, so loading always starts a new chess game.
             _chess = new ChessGame();
             _result = null;
+            _think = null;
         }
     }
 }

@@ -55,13 +55,21 @@ namespace GameRoom.Tests
 			var stocked = typeof(Host).GetField("_stocked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
 			string note = (string)typeof(Host).GetField("_conflictNote", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
 			var other = new OtherMod();
-			other.Register(new MelonInfoAttribute(typeof(OtherMod), note.Substring(0, note.IndexOf(" is installed")), "1.0", "someone"));
-			try
+			void Reload(string name)
 			{
+				other.Unregister();
+				other.Register(new MelonInfoAttribute(typeof(OtherMod), name, "1.0", "someone"));
 				Rig.Run("quit");
 				stocked.SetValue(null, false);
 				foreach (var s in ShopInterface.AllShops) s.Listings.Clear();
 				Rig.Fresh();
+			}
+			try
+			{
+				// A mod whose name merely occurs in the note is not the one it names.
+				Reload("Base");
+				Assert.All(ShopInterface.AllShops, s => Assert.Equal(5, s.Listings.Count));
+				Reload(note.Substring(0, note.IndexOf(" is installed")));
 				Assert.All(ShopInterface.AllShops, s => Assert.Empty(s.Listings));
 				Assert.EndsWith(note, FortifyApi.Notifications.Last());
 			}

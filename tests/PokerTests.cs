@@ -70,6 +70,21 @@ public class PokerTests
     }
 
     [Fact]
+    public void TheUncalledPartOfABiggerAllInIsHandedBackNotWon()
+    {
+        var g = Table(4, 300, 100, 200);
+        CheckDownToRiver(g);
+        Deal(g, "5h Qs Tc 2h 8h", "Td 9c", "Kd Qd", "3c 4d");
+        g.CheckCall(1); g.CheckCall(2);
+        g.RaiseTo(0, 5000);                      // all in for 296
+        g.CheckCall(1);                          // all in for 96
+        g.Fold(2);
+        Assert.Equal(new[] { 200, 204, 196 }, g.Seats.Select(s => s.Chips));
+        Assert.Equal(new[] { 1 }, g.Winners);
+        Assert.Equal("P1 wins with a pair", g.WinText);
+    }
+
+    [Fact]
     public void TiedHandsSplitThePotWithTheOddChipToTheFirstSeat()
     {
         var g = Table(3, 150, 150, 150);

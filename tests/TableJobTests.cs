@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Il2CppScheduleOne.Money;
 using UnityEngine;
@@ -85,6 +86,27 @@ public class TableJobTests
         Assert.Equal(start, Board());
         Rig.Run("press Escape", "wait 0.1");
         Assert.Contains("(Jim is level 1)    Record 0-1-0", Rig.Texts);
+    }
+
+    [Fact]
+    public void ASearchCutShortByResigningNeverLandsOnTheNextBoard()
+    {
+        Rig.Fresh();
+        Rig.Place("Chess Table");
+        Rig.Run("press E", "wait 0.4");
+        foreach (var (from, to) in new[] { ("e2", "e4"), ("g1", "f3"), ("b1", "c3") })
+        {
+            Rig.Run(Click(from), Click(to), "wait 0.1");
+            Assert.True(Until(() => Shows("Your move (white)."), 2f), "Jim never answered");
+        }
+        Rig.Run(Click("h2"), Click("h3"), Resign, "wait 0.1");
+        Assert.True(Shows("You resigned. Jim wins."));
+        Rig.Run(Resign, Click("d2"), Click("d4"), "wait 0.1");
+        Assert.True(Until(() => Shows("Your move (white)."), 2f), "Jim never answered");
+        var board = ((ChessGame)typeof(TableGames).GetField("_chess", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).B;
+        var d4 = new ChessGame();
+        d4.Play(d4.Legal().Single(m => m.ToString() == "d2d4"));
+        Assert.Contains(d4.Legal(), m => { var g = d4.Clone(); g.Play(m); return g.B.SequenceEqual(board); });
     }
 
     [Fact]

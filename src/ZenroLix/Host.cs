@@ -212,7 +212,7 @@ internal static class Host
 	/// <summary>
 	/// True when the mod named in the conflict note is loaded too.
 	/// </summary>
-	private static bool Conflict => MelonBase.RegisteredMelons.Any(m => m != _mod && m.Info != null && _conflictNote.Contains(m.Info.Name));
+	private static bool Conflict => MelonBase.RegisteredMelons.Any(m => m != _mod && m.Info != null && _conflictNote.StartsWith(m.Info.Name + " is installed"));
 
 	/// <summary>
 	/// Call every frame. False while no save is loaded.
