@@ -74,14 +74,16 @@ internal sealed class ChessGame
         }
         Side = parts[1] == "w" ? 1 : -1;
         Castle = 0;
-        if (parts[2].Contains('K')) Castle |= 0b0001;
-        if (parts[2].Contains('Q')) Castle |= 0b0010;
-        if (parts[2].Contains('k')) Castle |= 0b0100;
-        if (parts[2].Contains('q')) Castle |= 0b1000;
+        string castling = parts.Length > 2 ? parts[2] : "-";
+        if (castling.Contains('K')) Castle |= 0b0001;
+        if (castling.Contains('Q')) Castle |= 0b0010;
+        if (castling.Contains('k')) Castle |= 0b0100;
+        if (castling.Contains('q')) Castle |= 0b1000;
         // The target square is file + rank * 8, e.g. "e3" gives 4 + 2 * 8 = 20.
-        Ep = parts[3] == "-" ? -1 : (parts[3][0] - 'a') + ((parts[3][1] - '1') * 8);
-        // The half-move clock is optional, and the full-move field is not read.
+        Ep = parts.Length < 4 || parts[3] == "-" ? -1 : (parts[3][0] - 'a') + ((parts[3][1] - '1') * 8);
+        // The fields after the side to move are optional.
         Half = parts.Length > 4 ? int.Parse(parts[4]) : 0;
+        FullMove = parts.Length > 5 ? int.Parse(parts[5]) : 1;
         Hash = ComputeHash(); _history.Clear(); _history.Add(Hash);
     }
 

@@ -686,6 +686,7 @@ namespace GameRoom
             _pokerMsg = "";
             _poker.StartHand();
             _nextAi = Time.unscaledTime + 1f;
+            _handEnded = 0f;
         }
 
         /// <summary>Whatever chips the player still has in front of them go back into their cash.</summary>

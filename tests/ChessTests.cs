@@ -91,6 +91,7 @@ public class ChessTests
     [InlineData("rnb1kbnr/pppp1ppp/8/4p3/6Pq/5P2/PPPPP2P/RNBQKBNR w KQkq - 1 3", "black mates")]
     [InlineData("3R2k1/5ppp/8/8/8/8/8/6K1 b - - 0 1", "white mates")]
     [InlineData("3R2k1/5ppp/8/8/8/8/8/6K1 b - - 120 90", "white mates")]      // mate beats the 50-move rule
+    [InlineData("3R2k1/5ppp/8/8/8/8/8/6K1 b", "white mates")]                 // placement and side only
     [InlineData("7k/5Q2/6K1/8/8/8/8/8 b - - 0 1", "stalemate")]
     [InlineData("4k3/8/8/8/8/8/8/R3K3 w - - 100 80", "50-move draw")]
     [InlineData("4k3/8/8/8/8/8/8/R3K3 w - - 99 80", null)]

@@ -408,8 +408,8 @@ internal static class Models
 		MeshFilter[] componentsInChildren = ((Component)root).GetComponentsInChildren<MeshFilter>(true);
 		foreach (MeshFilter val in componentsInChildren)
 		{
-			// Skips the root's own filter, because every grouped filter's GameObject is destroyed
-			// later and that would destroy the root.
+			// Skips the root's own filter, because every grouped filter is destroyed later and the
+			// root keeps its own mesh.
 			if (((Component)val).transform == (Object)(object)root || (Object)(object)val.sharedMesh == (Object)null)
 			{
 				continue;
@@ -466,9 +466,10 @@ internal static class Models
 			((Renderer)val5.AddComponent<MeshRenderer>()).sharedMaterial = dictionary2[item.Key];
 			foreach (MeshFilter item2 in item.Value)
 			{
-				// Destroys each source's whole GameObject, including any colliders, lights or
-				// children it carries.
-				Object.DestroyImmediate((Object)(object)((Component)item2).gameObject);
+				// Destroys only each source's renderer and filter, so its colliders, lights and
+				// children, which may carry meshes of their own, stay.
+				Object.DestroyImmediate((Object)(object)((Component)item2).GetComponent<MeshRenderer>());
+				Object.DestroyImmediate((Object)(object)item2);
 			}
 		}
 	}
