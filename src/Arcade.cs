@@ -671,9 +671,9 @@ namespace GameRoom
 			}
 			// Picks from what is left and removes it, so each of the seven types comes once before
 			// the bag refills.
-			int i2 = Rng.Next(_bag.Count);
-			int t = _bag[i2];
-			_bag.RemoveAt(i2);
+			int pick = Rng.Next(_bag.Count);
+			int t = _bag[pick];
+			_bag.RemoveAt(pick);
 			return t;
 		}
 

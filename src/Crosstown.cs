@@ -112,7 +112,7 @@ namespace GameRoom
                     _hopCool = 0.11f;
                     ArcadeSound.Play("hop");
                     // Only a new furthest row pays 10 points; going back and returning does not.
-                    if (_row < _best) { _best = _row; Score += Hop; }
+                    if (_row < _best) { _best = _row; Score += 10; }
                 }
             }
             // what is under the raccoon right now
@@ -193,7 +193,7 @@ namespace GameRoom
                     {
                         int cx = CanX[i] - 7;
                         Pix.Rect(cx, y + 1, 14, 12, Pix.C(60, 55, 52));
-                        Pix.Rect(cx + 2, y + 3, Hop, 9, Pix.C(150, 155, 160));   // the can
+                        Pix.Rect(cx + 2, y + 3, 10, 9, Pix.C(150, 155, 160));    // the can
                         Pix.Rect(cx + 1, y + 2, 12, 2, Pix.C(185, 190, 195));    // the lid it never quite has
                         if (_filled[i]) Raccoon(cx + 2, y + 1, true);
                     }
@@ -262,17 +262,17 @@ namespace GameRoom
         /// <summary>The raccoon: grey fur, the dark mask with white eyes, a ringed tail.</summary>
         private static void Raccoon(int x, int y, bool peeking)
         {
-            Color32 fur = Pix.C(150, 150, 155), o = Pix.C(30, 30, 34);
+            Color32 fur = Pix.C(150, 150, 155), dark = Pix.C(30, 30, 34);
             Pix.Dot(x + 1, y, fur); Pix.Dot(x + 8, y, fur);            // ears
             Pix.Rect(x + 1, y + 1, 8, 4, fur);
-            Pix.Rect(x + 1, y + 2, 8, 2, o);                           // the mask, carried low
+            Pix.Rect(x + 1, y + 2, 8, 2, dark);                        // the mask, carried low
             Pix.Dot(x + 3, y + 2, Pix.C(255, 255, 255));
             Pix.Dot(x + 6, y + 2, Pix.C(255, 255, 255));
-            Pix.Dot(x + 4, y + 4, o); Pix.Dot(x + 5, y + 4, o);
+            Pix.Dot(x + 4, y + 4, dark); Pix.Dot(x + 5, y + 4, dark);
             if (!peeking)
             {
                 Pix.Rect(x + 2, y + 5, 6, 4, fur);
-                Pix.Rect(x + 4, y + 9, 2, 1, fur); Pix.Rect(x + 4, y + 10, 2, 1, o);
+                Pix.Rect(x + 4, y + 9, 2, 1, fur); Pix.Rect(x + 4, y + 10, 2, 1, dark);
             }
         }
     }

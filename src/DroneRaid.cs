@@ -223,11 +223,11 @@ internal sealed class DroneRaid : ArcadeGame
                         right = Math.Max(right, c);
                         bottom = Math.Max(bottom, r);
                     }
-            var l = EX(left);
-            var rr = EX(right) + SprW;
+            var leftX = EX(left);
+            var rightX = EX(right) + SprW;
             // At an edge the grid drops 6 px and reverses instead of stepping sideways on that
             // step.
-            if ((_dir > 0 && rr + 2f > 157f) || (_dir < 0 && l - 2f < 3f))
+            if ((_dir > 0 && rightX + 2f > 157f) || (_dir < 0 && leftX - 2f < 3f))
             {
                 _fy += 6f; _dir = -_dir;
             }
@@ -382,13 +382,13 @@ internal sealed class DroneRaid : ArcadeGame
             // Each type has two frames stored in adjacent entries, and _frame flips on every march
             // step.
             var rows = Sprites[type * 2 + _frame];
-            var col = RowColor(r);
+            var color = RowColor(r);
             for (var c = 0; c < Cols; c++)
                 if (_alive[r, c])
                 {
                     var x = (int)EX(c);
                     var y = (int)EY(r);
-                    Sprite(rows, x, y, col);
+                    Sprite(rows, x, y, color);
                     if (type == 0)
                     {
                         // Blinking eyes on the boss.
@@ -436,12 +436,12 @@ internal sealed class DroneRaid : ArcadeGame
         {
             // t runs from 0 to 1 over the same 0.35 s lifetime Tick uses to remove the boom.
             var t = b.T / 0.35f;
-            var rr = 1 + (int)(t * 6f);
+            var radius = 1 + (int)(t * 6f);
             var c = Pix.Shade(b.C, 1f - t * 0.6f);
             for (var a = 0; a < 8; a++)
             {
                 var an = a * Mathf.PI / 4f;
-                Pix.Dot((int)(b.X + Mathf.Cos(an) * rr), (int)(b.Y + Mathf.Sin(an) * rr), c);
+                Pix.Dot((int)(b.X + Mathf.Cos(an) * radius), (int)(b.Y + Mathf.Sin(an) * radius), c);
             }
             if (t < 0.4f) Pix.Rect((int)b.X - 1, (int)b.Y - 1, 3, 3, Pix.C(255, 255, 220));
         }

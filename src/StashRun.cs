@@ -121,8 +121,7 @@ namespace GameRoom
         {
             // Off-grid counts as wall, so lookups past the edge never index outside _cells.
             if (x < 0 || y < 0 || x >= MW || y >= MH) return false;
-            char c = _cells[y, x];
-            return c != '#';
+            return _cells[y, x] != '#';
         }
         private float PlayerSpeed => 6.0f;
         /// <summary>

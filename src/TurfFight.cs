@@ -226,9 +226,9 @@ namespace GameRoom
                     // Let the action land, then the winner celebrates, then resolve.
                     Physics(_you, _cpu, dt);
                     Physics(_cpu, _you, dt);
-                    Fighter w = _youWonRound ? _you : _cpu;
+                    Fighter winner = _youWonRound ? _you : _cpu;
                     // The Win pose waits until the winner has landed.
-                    if (_pt > 0.8f && w.A != Act.Win && w.Grounded) { w.A = Act.Win; w.T = 0; w.Vx = 0; }
+                    if (_pt > 0.8f && winner.A != Act.Win && winner.Grounded) { winner.A = Act.Win; winner.T = 0; winner.Vx = 0; }
                     if (_pt > 2.3f) AfterRound();
                     break;
 
@@ -330,29 +330,29 @@ namespace GameRoom
             _youWonRound = _timeOut
                 ? _you.Hp / _you.D.Hp >= _cpu.Hp / _cpu.D.Hp
                 : _cpu.Hp <= 0;
-            // Here w takes the round's loser and s the winner. Wins persist across rounds because
-            // StartRound never clears them, and a new Fighter per match resets them.
-            Fighter w = _youWonRound ? _cpu : _you;
-            Fighter s = _youWonRound ? _you : _cpu;
-            s.Wins++;
+            // Wins persist across rounds because StartRound never clears them, and a new Fighter per
+            // match resets them.
+            Fighter loser = _youWonRound ? _cpu : _you;
+            Fighter winner = _youWonRound ? _you : _cpu;
+            winner.Wins++;
             if (!_timeOut)
             {
                 // Y is lifted to at least 1 so Physics treats the loser as airborne and plays the
                 // 90 px/s knock-up arc before it settles.
-                w.A = Act.Down; w.T = 0; w.Vx = s.Face * 60; w.Vy = 90; w.Y = Mathf.Max(w.Y, 1);
+                loser.A = Act.Down; loser.T = 0; loser.Vx = winner.Face * 60; loser.Vy = 90; loser.Y = Mathf.Max(loser.Y, 1);
             }
-            else if (w.Grounded)
+            else if (loser.Grounded)
             {
-                w.A = Act.Daze; w.T = 0;
+                loser.A = Act.Daze; loser.T = 0;
             }
             _banner = _timeOut ? "TIME" : "K.O.";
             _banner2 = "";
             if (_youWonRound)
             {
                 // Example: Hp 60.4 with 23.7 s left scores 300 + 300 + 230 = 830.
-                int hp = 300 + (int)_you.Hp * 5 + (int)_timer * 10;
-                Score += hp;
-                _banner2 = "+" + hp;
+                int bonus = 300 + (int)_you.Hp * 5 + (int)_timer * 10;
+                Score += bonus;
+                _banner2 = "+" + bonus;
             }
             _phase = Phase.KO;
             _pt = 0;
@@ -740,7 +740,7 @@ namespace GameRoom
             Color32 skin = d.Skin;
             Color32 shade = Pix.Shade(d.Skin, 0.8f);
             Color32 eye = Pix.C(25, 25, 30);
-            float bob = f.A == Act.Idle || f.A == Act.Block ? (Mathf.Sin(_anim * 6) > 0 ? 0.5f : 0f) : 0;
+            float up = f.A == Act.Idle || f.A == Act.Block ? (Mathf.Sin(_anim * 6) > 0 ? 0.5f : 0f) : 0;
             Color32 top = f.A == Act.Hurt && f.T < 0.08f ? Pix.C(255, 255, 255) : d.Top;
 
             // Down and out, sprawled on the grass.
@@ -771,9 +771,8 @@ namespace GameRoom
                 return;
             }
 
-            float lean = f.A == Act.Hurt || f.A == Act.Daze ? -1f : f.A == Act.Special && d.Special == 1 && f.T > 0.1f ? 1.5f : 0;
-            if (f.A == Act.Daze) lean = Mathf.Sin(_anim * 5) * 1.2f;
-            float up = bob;
+            float torso = f.A == Act.Hurt || f.A == Act.Daze ? -1f : f.A == Act.Special && d.Special == 1 && f.T > 0.1f ? 1.5f : 0;
+            if (f.A == Act.Daze) torso = Mathf.Sin(_anim * 5) * 1.2f;
 
             // Legs
             if (f.A == Act.Jump || (!f.Grounded && f.A != Act.Kick && f.A != Act.Special))
@@ -810,7 +809,6 @@ namespace GameRoom
                 B(f, fx, fy, 1 - step, 0, 3, 1, eye);
             }
 
-            float torso = lean;
             B(f, fx, fy, -2 + torso, 6 + up, 5, 5, top);
             B(f, fx, fy, -2 + torso, 6 + up, 5, 1, d.Trim);
             B(f, fx, fy, -1 + torso * 1.3f, 11 + up, 4, 4, skin);
@@ -910,11 +908,11 @@ namespace GameRoom
                     if (dx * dx + dy * dy <= 49) Pix.Dot(128 + dx, 44 + dy, Pix.C(235, 230, 200));
 
             // Skyline.
-            int[] bh = { 0, 22, 36, 60, 84, 104, 126, 148 };
-            for (int i = 0; i < bh.Length; i++)
+            int[] buildingX = { 0, 22, 36, 60, 84, 104, 126, 148 };
+            for (int i = 0; i < buildingX.Length; i++)
             {
                 int h = 22 + (i * 37) % 18;
-                int x0 = bh[i];
+                int x0 = buildingX[i];
                 Pix.Rect(x0, 130 - h, 20, h, Pix.C(26, 22, 40));
                 // A lit window here and there.
                 if ((i * 7) % 3 == 0) Pix.Rect(x0 + 6, 136 - h, 3, 3, Pix.C(240, 200, 110));
@@ -1030,10 +1028,10 @@ namespace GameRoom
                     break;
                 case Phase.Champion:
                     Pix.Banner(60, Pix.C(255, 200, 80),
-                        new System.ValueTuple<string, Color32>("CHAMPION!", Pix.C(255, 220, 90)),
-                        new System.ValueTuple<string, Color32>("+5000", Pix.C(255, 255, 255)),
-                        new System.ValueTuple<string, Color32>("THEY WANT A REMATCH", Pix.C(200, 200, 220)),
-                        new System.ValueTuple<string, Color32>("TOUGHER NOW", Pix.C(255, 120, 100)));
+                        ("CHAMPION!", Pix.C(255, 220, 90)),
+                        ("+5000", Pix.C(255, 255, 255)),
+                        ("THEY WANT A REMATCH", Pix.C(200, 200, 220)),
+                        ("TOUGHER NOW", Pix.C(255, 120, 100)));
                     break;
             }
         }
