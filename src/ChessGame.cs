@@ -133,10 +133,9 @@ internal sealed class ChessGame
     public bool Attacked(int sq, int by)
     {
         int f = sq % 8, r = sq / 8;
-        int pd = by; // pawn direction toward `by`
         // A pawn of colour `by` attacks from one rank behind this square. For e4 (28) and white,
         // it checks d3 (19) and f3 (21).
-        int pr = r - pd;
+        int pr = r - by;
         if (pr >= 0 && pr < 8)
         {
             if (f > 0 && B[pr * 8 + f - 1] == by) return true;
@@ -562,9 +561,9 @@ internal sealed class ChessGame
         level = Math.Clamp(level, 1, 6);
 
         // Human-like error: lower levels randomly choose a sensible legal move.
-        double rand = level switch { 3 => 0.05, 2 => 0.15, 1 => 0.35, _ => 0.0 };
+        double chance = level switch { 3 => 0.05, 2 => 0.15, 1 => 0.35, _ => 0.0 };
         // Random-move chance is 35% at level 1, 15% at level 2, 5% at level 3, and zero above.
-        if (rng.NextDouble() < rand) return legal[rng.Next(legal.Count)];
+        if (rng.NextDouble() < chance) return legal[rng.Next(legal.Count)];
 
         // Search depth is 1 at level 1, 2 at levels 2–3, 3 at level 4 and 4 at levels 5–6.
         int depth = level <= 1 ? 1 : level <= 3 ? 2 : level == 4 ? 3 : 4;

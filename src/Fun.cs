@@ -81,7 +81,7 @@ namespace GameRoom
     {
         public bool On => _on;
         bool _on, _perFrame, _haveLast;
-        float _since;
+        float _readyAt;
         Quaternion _last;
 
         public void Begin(Vector3 pos, Quaternion rot, float lerp = 0.5f)
@@ -95,7 +95,7 @@ namespace GameRoom
             }
             catch { _on = false; }
             // Set is ignored until the blend finishes plus 0.05 s, so lerp 0.5 waits 0.55 s.
-            _since = Time.unscaledTime + lerp + 0.05f;
+            _readyAt = Time.unscaledTime + lerp + 0.05f;
             _perFrame = false;
             _haveLast = false;
         }
@@ -105,7 +105,7 @@ namespace GameRoom
         {
             // Moving the transform directly is the default. Once per-frame overriding starts, it
             // stays on until the next Begin.
-            if (!_on || Time.unscaledTime < _since) return;
+            if (!_on || Time.unscaledTime < _readyAt) return;
             var cam = PlayerSingleton<PlayerCamera>.Instance;
             if (cam == null) return;
             var t = cam.transform;

@@ -95,7 +95,7 @@ namespace GameRoom
                 {
                     // This handler always returns true and shows the hint. The cabinet opens only
                     // when InputUtil.Down reports the view key.
-                    hint = $"[{Core.ViewKey}] Play the arcade" + "    [" + "Hold Right Click" + "] Pick up";
+                    hint = $"[{Core.ViewKey}] Play the arcade    [Hold Right Click] Pick up";
                     if (InputUtil.Down(Core.ViewKey)) Arcade.Open(p);
                     return true;
                 };

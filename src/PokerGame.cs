@@ -139,8 +139,8 @@ namespace GameRoom
         private void Post(int i, int amount, string what)
         {
             var s = Seats[i];
-            int a = Math.Min(amount, s.Chips);
-            s.Chips -= a; s.Bet += a; s.Total += a;
+            int posted = Math.Min(amount, s.Chips);
+            s.Chips -= posted; s.Bet += posted; s.Total += posted;
             if (s.Chips == 0) s.AllIn = true;
             s.LastAction = what;
         }

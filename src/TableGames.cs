@@ -232,12 +232,12 @@ namespace GameRoom
             }
             else
             {
-                var seat = Seating.SeatAt(td, "GR_Seat_Jim", new Vector3(0, 0.47f, 1.15f), look, new Vector3(0, 0, 1.55f));
-                var seat2 = Seating.SeatAt(td, "GR_Seat_Marcus", new Vector3(-1.15f, 0.47f, 0f), look, new Vector3(-1.55f, 0f, 0f));
-                var seat3 = Seating.SeatAt(td, "GR_Seat_Tony",   new Vector3(1.15f, 0.47f, 0f), look, new Vector3(1.55f, 0f, 0f));
-                JimBonds.Hold(td.TransformPoint(new Vector3(0f, 0f, 1.55f)), td.TransformPoint(look), seat);
-                CrewManager.SitAt(0, seat2);
-                CrewManager.SitAt(1, seat3);
+                var jimSeat = Seating.SeatAt(td, "GR_Seat_Jim", new Vector3(0, 0.47f, 1.15f), look, new Vector3(0, 0, 1.55f));
+                var marcusSeat = Seating.SeatAt(td, "GR_Seat_Marcus", new Vector3(-1.15f, 0.47f, 0f), look, new Vector3(-1.55f, 0f, 0f));
+                var tonySeat = Seating.SeatAt(td, "GR_Seat_Tony",     new Vector3(1.15f, 0.47f, 0f), look, new Vector3(1.55f, 0f, 0f));
+                JimBonds.Hold(td.TransformPoint(new Vector3(0f, 0f, 1.55f)), td.TransformPoint(look), jimSeat);
+                CrewManager.SitAt(0, marcusSeat);
+                CrewManager.SitAt(1, tonySeat);
             }
 
             // ChessStart(false) keeps any game still in progress from an earlier visit.
@@ -561,9 +561,9 @@ namespace GameRoom
                     m = new[] { ".....##.....", "....####....", ".....##.....", "...######...", "..########..", "..########..", "...######...", "....####....", "...######...", "..########..", ".##########.", "............" };
                     break;
             }
-            bool White = piece > 0;
-            Color32 body = White ? new Color32(242, 232, 212, 255) : new Color32(32, 30, 36, 255);
-            Color32 Od = White ? new Color32(40, 30, 24, 255) : new Color32(220, 210, 190, 255);
+            bool white = piece > 0;
+            Color32 body = white ? new Color32(242, 232, 212, 255) : new Color32(32, 30, 36, 255);
+            Color32 outline = white ? new Color32(40, 30, 24, 255) : new Color32(220, 210, 190, 255);
 
             // The mask is indexed from 1 to 12, so the border pixels 0 and 13 are never "on" and
             // can only take outline colour.
@@ -575,7 +575,7 @@ namespace GameRoom
                 {
                     Color32 col = new Color32(0, 0, 0, 0);
                     if (On(x, y)) col = body;
-                    else if (On(x - 1, y) || On(x + 1, y) || On(x, y - 1) || On(x, y + 1)) col = Od;
+                    else if (On(x - 1, y) || On(x + 1, y) || On(x, y - 1) || On(x, y + 1)) col = outline;
                     px[(N - 1 - y) * N + x] = col;   // texture rows run bottom-up
                 }
             // SetPixels32 takes an Il2Cpp array here, so the managed pixel buffer is wrapped
