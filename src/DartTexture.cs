@@ -126,12 +126,12 @@ internal static class DartTexture
                 for (var sy = 0; sy < scale; sy++)
                 for (var sx = 0; sx < scale; sx++)
                 {
-                    var px_ = x0 + d * 4 * scale + col * scale + sx;
+                    var x = x0 + d * 4 * scale + col * scale + sx;
                     // Glyph row 0 is the top, and texture y increases upward, so rows are drawn
                     // downward from y0.
-                    var py = y0 - row * scale - sy;
-                    if (px_ < 0 || py < 0 || px_ >= n || py >= n) continue;
-                    var o = (py * n + px_) * 4;
+                    var y = y0 - row * scale - sy;
+                    if (x < 0 || y < 0 || x >= n || y >= n) continue;
+                    var o = (y * n + x) * 4;
                     px[o] = c.r;
                     px[o + 1] = c.g;
                     px[o + 2] = c.b;
@@ -175,11 +175,11 @@ internal static class DartTexture
                 for (var sy = 0; sy < scale; sy++)
                 for (var sx = 0; sx < scale; sx++)
                 {
-                    var px_ = x0 + l * 6 * scale + col * scale + sx;
+                    var x = x0 + l * 6 * scale + col * scale + sx;
                     // Flips the glyph so row 0 is the top. There is no bounds check, so the word
                     // must fit the 256 × 48 texture.
-                    var py = y0 + (6 - row) * scale + sy;
-                    var o = (py * w + px_) * 4;
+                    var y = y0 + (6 - row) * scale + sy;
+                    var o = (y * w + x) * 4;
                     px[o] = 255;
                     px[o + 1] = 80;
                     px[o + 2] = 230;

@@ -107,10 +107,10 @@ internal static class Darts
 
         // This runs after _eyeY is set because Eye() depends on it. It aims yaw and pitch at the
         // board centre; the sway is not included.
-        var local = B.position - Eye();
-        var inv = Quaternion.Inverse(Quaternion.LookRotation(-B.forward, Vector3.up)) * local;
-        _pitch = -Mathf.Atan2(inv.y, inv.z) * Mathf.Rad2Deg;
-        _yaw = Mathf.Atan2(inv.x, inv.z) * Mathf.Rad2Deg;
+        var toBoard = B.position - Eye();
+        var toBoardLocal = Quaternion.Inverse(Quaternion.LookRotation(-B.forward, Vector3.up)) * toBoard;
+        _pitch = -Mathf.Atan2(toBoardLocal.y, toBoardLocal.z) * Mathf.Rad2Deg;
+        _yaw = Mathf.Atan2(toBoardLocal.x, toBoardLocal.z) * Mathf.Rad2Deg;
 
         Cam.Begin(Eye(), Look(), 0.4f);
 
@@ -334,8 +334,7 @@ internal static class Darts
         var barrel = ZenroLix.Models.Mat("dart_barrel", new(0.12f, 0.12f, 0.13f), 0.7f, 0.5f);
         var flight = ZenroLix.Models.Mat("dart_flight", new(1f, 0.2f, 0.6f), 0f, 0.5f, new(0.6f, 0.1f, 0.35f));
 
-        const float y = 0.006f;
-        Fun.Part(g.transform, PrimitiveType.Cylinder, new(0f, 0f, 0.012f), new(0.003f, y * 2f, 0.003f), steel, new(90f, 0f, 0f));
+        Fun.Part(g.transform, PrimitiveType.Cylinder, new(0f, 0f, 0.012f), new(0.003f, 0.012f, 0.003f), steel, new(90f, 0f, 0f));
         Fun.Part(g.transform, PrimitiveType.Cylinder, new(0f, 0f, -0.020f), new(0.008f, 0.022f, 0.008f), barrel, new(90f, 0f, 0f));
         Fun.Part(g.transform, PrimitiveType.Cylinder, new(0f, 0f, -0.060f), new(0.004f, 0.020f, 0.004f), barrel, new(90f, 0f, 0f));
         Fun.Part(g.transform, PrimitiveType.Cube, new(0f, 0f, -0.085f), new(0.030f, 0.001f, 0.030f), flight, Vector3.zero);
@@ -353,7 +352,7 @@ internal static class Darts
         var player = S1.PlayerScripts.Player.Local;
         if (player == null) return;
 
-        var pos = ((Component)player).transform.position;
+        var pos = player.transform.position;
         var t = Time.unscaledTime;
 
         foreach (var p in ZenroLix.Placement.All)

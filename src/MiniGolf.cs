@@ -46,16 +46,16 @@ internal static class MiniGolf
         // The obstacles, one group per hole. Only the hole in play is shown.
         for (int i = 0; i < Layouts.Length; i++)
         {
-            var L = new GameObject("Layout" + i).transform;
-            L.SetParent(t, false);
+            var group = new GameObject("Layout" + i).transform;
+            group.SetParent(t, false);
             foreach (var b in Layouts[i].Boxes)
-                Fun.Part(L, PrimitiveType.Cube, new Vector3((b.X0 + b.X1) / 2, 0.17f, (b.Z0 + b.Z1) / 2),
+                Fun.Part(group, PrimitiveType.Cube, new Vector3((b.X0 + b.X1) / 2, 0.17f, (b.Z0 + b.Z1) / 2),
                     new Vector3(b.X1 - b.X0, 0.12f, b.Z1 - b.Z0), rail);
             foreach (var p in Layouts[i].Posts)
-                Fun.Part(L, PrimitiveType.Cylinder, new Vector3(p.C.x, 0.18f, p.C.y), new Vector3(p.R * 2, 0.08f, p.R * 2), red);
+                Fun.Part(group, PrimitiveType.Cylinder, new Vector3(p.C.x, 0.18f, p.C.y), new Vector3(p.R * 2, 0.08f, p.R * 2), red);
             // Only the first group starts visible. ShowLayout switches to the right one when the
             // course is used.
-            L.gameObject.SetActive(i == 0);
+            group.gameObject.SetActive(i == 0);
         }
 
         // The ball and its aim. Hidden until a game starts.
@@ -165,7 +165,7 @@ internal static class MiniGolf
         var lay = Layouts[LayoutOf(p)];
         int b; string best = null;
         if (Best.TryGetValue(lay.Name, out b)) best = $"{b}";
-        hint = $"[{Core.ViewKey}] Play mini golf: {lay.Name} (par {lay.Par}{(best != null ? $", your best {best}" : "")})    [T] Change hole    [{"Hold Right Click"}] Pick up";
+        hint = $"[{Core.ViewKey}] Play mini golf: {lay.Name} (par {lay.Par}{(best != null ? $", your best {best}" : "")})    [T] Change hole    [Hold Right Click] Pick up";
         if (InputUtil.Down(Core.ViewKey)) Start(p);
         else if (InputUtil.Down(KeyCode.T))
         {
@@ -379,7 +379,7 @@ internal static class MiniGolf
         if (_ball.x < -lim) { _ball.x = -lim; _vel.x = -_vel.x * 0.75f; Clack(); }
         if (_ball.x > lim) { _ball.x = lim; _vel.x = -_vel.x * 0.75f; Clack(); }
         if (_ball.y < BallR) { _ball.y = BallR; _vel.y = -_vel.y * 0.75f; Clack(); }
-        if (_ball.y > Len - 0.025f) { _ball.y = Len - 0.025f; _vel.y = -_vel.y * 0.75f; Clack(); }
+        if (_ball.y > Len - BallR) { _ball.y = Len - BallR; _vel.y = -_vel.y * 0.75f; Clack(); }
 
         // Walls push it out along the shortest way and bounce it.
         foreach (var b in _lay.Boxes)
